@@ -86,12 +86,12 @@ namespace JalnoVioConfigurator
                         _completedDatabaseSetup = newDatabase.CompletedSetupProcess;
                     }
 
-                    // If the wizard was cancelled or creation failed, the main window closes
-                    // itself from inside its constructor.
+                    // If the wizard was cancelled or creation failed, the configurator ends: a window
+                    // closed inside its constructor cannot then be shown.
                     if (_completedDatabaseSetup)
                         IntialiseFormData();
                     else
-                        Close();
+                        Environment.Exit(0);
                 }
                 else
                 {
@@ -282,9 +282,11 @@ namespace JalnoVioConfigurator
         private void dbactions_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
             // PreviewMouseDown fires before the tab switches, so the prompt runs first; once the
-            // password matches it is not asked again for this window.
+            // password matches it is not asked again for this window. Until then the click is
+            // handled here, so it does not select the tab itself.
             if (!_isMasterAdmin)
                 ValidateMasterAdminPassword();
+            e.Handled = !_isMasterAdmin;
         }
 
         /// <summary>

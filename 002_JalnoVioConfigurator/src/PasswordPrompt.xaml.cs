@@ -48,8 +48,8 @@ namespace JalnoVioConfigurator
 
         private void BtnSubmit_Click(object sender, RoutedEventArgs e)
         {
-            // Only the encrypted form is kept.
-            EnteredPassword = (new PasswordActions().EncryptPassword(TxtPassword.Password));
+            // Only the encrypted form is kept; a blank entry stays null, as after Cancel.
+            EnteredPassword = string.IsNullOrWhiteSpace(TxtPassword.Password) ? null : (new PasswordActions().EncryptPassword(TxtPassword.Password));
             Close();
         }
 

@@ -40,9 +40,9 @@ namespace JalnoVioConfigurator
             {
                 return;
             }
-            // The grid is bound to this same list and cannot be sorted into a different order, so
-            // the selected row index also indexes _backupFiles.
-            FileToRestore = _backupFiles[DataGridBackupFiles.SelectedIndex].FileName;
+            // The selected row's own record is used: sorting a column reorders the grid's rows, so
+            // the row index need not index _backupFiles.
+            FileToRestore = ((RestorationFiles) DataGridBackupFiles.SelectedItem).FileName;
             Close();
         }
 

@@ -1,9 +1,8 @@
 namespace JalnoVio.AssetProcessing
 {
     using JalnoVio.Authentication;
-    using JalnoVio.Emailer;
-    using JalnoVio.GUI.AfMainWindow;
-    using JalnoVio.GUI.AssetMgt.AfAssetListing;
+    using static JalnoVio.GUI.AfMainWindow;
+    using static JalnoVio.GUI.AssetMgt.AfAssetListing;
     using JalnoVio.Globals;
     using JalnoVio.RecordKeeping;
     using System;
@@ -477,7 +476,7 @@ namespace JalnoVio.AssetProcessing
             using (AfAssetSwapOver swap = new AfAssetSwapOver(transferObject))
             {
                 
-                swap.Owner = MainWindow.MainWindow;
+                swap.Owner = MainWindow;
                 swap.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 swap.ShowDialog();
                 transferObject = swap._transferobj; 

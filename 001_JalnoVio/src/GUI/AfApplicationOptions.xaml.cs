@@ -8,7 +8,7 @@ using System.Windows;
 using System.Windows.Controls;
 using JalnoVio.AssetProcessing;
 using JalnoVio.Authentication;
-using JalnoVio.AssetProcessing.Data;
+using static JalnoVio.AssetProcessing.Data;
 using JalnoVio.Globals;
 using JalnoVio.RecordKeeping;
 using Xceed.Wpf.Toolkit;
@@ -360,7 +360,9 @@ namespace JalnoVio.GUI
         private void BtnWebDavTest_Click_1(object sender, RoutedEventArgs e)
         {
             var tw = new Media();
-            tw.TestWebDavPut(TxtWebdavURL.Text, TxtWebDavUserName.Text, TxtWebDavPassword.Text);
+            MessageBox.Show(tw.TestWebDavPut(TxtWebdavURL.Text, TxtWebDavUserName.Text, TxtWebDavPassword.Text)
+                ? "The media store accepted a test file" : "The media store could not be used with these details",
+                "WebDAV Test", MessageBoxButton.OK, MessageBoxImage.Information);
         }
 
         private void BtnCustomSubGroupSet_Click(object sender, RoutedEventArgs e)

@@ -168,7 +168,7 @@ namespace JalnoVioConfigurator.Configuration
         /// <summary>
         /// Brackets the name and doubles any ']'. For example, a]b becomes [a]]b].
         /// </summary>
-        private static string QuoteName(string name)
+        internal static string QuoteName(string name)
         {
             return "[" + (name ?? string.Empty).Replace("]", "]]") + "]";
         }

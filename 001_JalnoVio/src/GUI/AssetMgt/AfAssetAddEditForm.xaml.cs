@@ -135,11 +135,12 @@ namespace JalnoVio.GUI.AssetMgt
         private void PopulateMediaListen(List<AssetMedia> assetMediaList, EventArgs e)
         {
             // Clears the list and re-enables its controls before each reload, so a reload after an
-            // upload or delete starts from a fresh state.
+            // upload or delete starts from a fresh state. Delete follows Upload, which the
+            // permission and lock tests may have turned off.
             ListViewMedia.Items.Clear();
             ListViewMedia.IsEnabled = true;
             BtnDownload.IsEnabled = true;
-            BtnDelete.IsEnabled = true;
+            BtnDelete.IsEnabled = BtnUpload.IsEnabled;
 
             // No media, or a null list, leaves the list and the download and delete buttons
             // disabled, so there is nothing to act on.

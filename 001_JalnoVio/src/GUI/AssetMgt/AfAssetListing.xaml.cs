@@ -156,7 +156,7 @@ namespace JalnoVio.GUI.AssetMgt
             data.GridPopulated += new Data.AssetGridPopulateComplete(_assetData_GridPopulated);
             using (var addeditassetobj = new AfAssetAddEditForm(_selectedAssetId, _userDetails, _selectedGroupId))
             {
-                addeditassetobj.Owner = GetWindow(this);
+                addeditassetobj.Owner = Window.GetWindow(this);
                 addeditassetobj.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 addeditassetobj.ShowDialog();
                 // Both values are read before disposing the form; no change means no refresh.

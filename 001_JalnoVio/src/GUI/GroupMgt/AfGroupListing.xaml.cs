@@ -6,6 +6,7 @@ using JalnoVio.AssetProcessing;
 using JalnoVio.Authentication;
 using JalnoVio.GroupProcessing;
 using Telerik.Windows.Controls.GridView;
+using GroupItem = JalnoVio.AssetProcessing.GroupItem;
 
 namespace JalnoVio.GUI.GroupMgt
 {

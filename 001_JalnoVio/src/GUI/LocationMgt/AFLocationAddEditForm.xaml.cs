@@ -8,7 +8,6 @@ using System.Windows.Media.Animation;
 using JalnoVio.Authentication;
 using JalnoVio.Globals;
 using JalnoVio.LocationProcessing;
-using Telerik.Windows.Controls.Navigation;
 using JalnoVio.RecordKeeping;
 using Xceed.Wpf.Toolkit;
 

@@ -18,6 +18,8 @@ namespace JalnoVio.GUI.UserPermission
         public AfUserAddEditForm(int userId, int loggedInUser)
         {
             InitializeComponent();
+            CmbPermissionGroup.ItemsSource = GetPermissionGroups();
+            RadGroupLocks.ItemsSource = new User().PopulateGroups();
             ChkItemEnabled.IsChecked = true;
             _loggedInUserId = loggedInUser;
             if (userId != -1)
@@ -70,8 +72,6 @@ namespace JalnoVio.GUI.UserPermission
             _passwordStore = _user.Password;
             TxtFullName.Text = _user.FullName;
             TxtEmail.Text = _user.Email;
-            // No items are loaded into either combo box here, so these selections only take effect
-            // if the items were filled beforehand.
             CmbPermissionGroup.SelectedValue = _user.PermissionGroup;
             LblDateCreated.Content = _user.DateCreated;
             LblDateLastLogin.Content = _user.LastLogon;

@@ -48,8 +48,7 @@ namespace JalnoVio.GUI.AssetMgt.AssetActions
                 MessageBox.Show("No Asset Selected");
                 return;
             }
-            // SelectedValue must be a string that int.Parse accepts, otherwise this throws before
-            // any field of the transfer object is set.
+            // SelectedValue is the chosen asset's id, the Key of the combo's id and name pairs.
             _transferobj.AssetB = new Data().CollectOneAsset(int.Parse(ComboAssets.SelectedValue.ToString()));
             // The nullable IsChecked values are copied as they are.
             _transferobj.MaintainNotes = chkNotes.IsChecked;
