@@ -93,10 +93,10 @@ namespace JalnoVio.Tests
         [Fact]
         public void LinkedIdsPickTheirFilesInListOrder()
         {
-            // A swap that appends media joins two id lists with a space.
+            // A swap that appends media to an asset with none leaves a leading comma.
             var stored = new List<string> {"readme.txt", "12~plan.doc", "4~a~b.jpg", "9~notes.txt"};
 
-            var collected = Media.MatchMediaToIds("9,4 12,9", stored);
+            var collected = Media.MatchMediaToIds(",9,4,12,9", stored);
 
             Assert.Equal(new[] {"9~notes.txt", "4~a~b.jpg", "12~plan.doc"}, collected.ConvertAll(m => m.FileName));
             Assert.Equal(new[] {"9", "4", "12"}, collected.ConvertAll(m => m.MediaId));

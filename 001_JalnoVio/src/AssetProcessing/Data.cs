@@ -575,7 +575,7 @@ namespace JalnoVio.AssetProcessing
                         {
                             case "append":
                                 transferObject.AssetB.AssetItems.AssetMedia =
-                                    transferObject.AssetB.AssetItems.AssetMedia + " " +
+                                    transferObject.AssetB.AssetItems.AssetMedia + "," +
                                     transferObject.AssetA.AssetItems.AssetMedia;
                                 break;
                             case "overwrite":

@@ -427,12 +427,11 @@ namespace JalnoVio.AssetProcessing
         }
 
         /// <summary>
-        /// The ids in a linkedmedia value. Ids are separated by commas; a swap that appends one
-        /// asset's media to another's joins the two lists with a space, so spaces separate too.
+        /// The ids in a linkedmedia value, a comma list.
         /// </summary>
         private static List<string> LinkedMediaIds(string linkedMedia)
         {
-            return (linkedMedia ?? string.Empty).Split(new[] {',', ' '}, StringSplitOptions.RemoveEmptyEntries)
+            return (linkedMedia ?? string.Empty).Split(new[] {','}, StringSplitOptions.RemoveEmptyEntries)
                 .Distinct().ToList();
         }
 

@@ -110,11 +110,11 @@ namespace JalnoVio.GUI.LocationMgt
                 AfMainWindow.MainWindow.UpdateStatusBar("No group Selected");
                 return;
             }
-            // This re-enables Add and Delete even for users without permission 9, overriding the
-            // choice made in DefinePermissionOverForm.
+            // Add and Delete stay off for users without permission 9.
             BtnLocationAdd.IsEnabled=true;
             BtnLocationEdit.IsEnabled=true;
             BtnLocationDelete.IsEnabled=true;
+            DefinePermissionOverForm();
             var nLocationData = new LocationData();
             nLocationData.PopulateLocationGrid(_selectedGroupId);
             // A new ascending sort on the second column is added on every refresh, so the sort
