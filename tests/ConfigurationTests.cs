@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using JalnoVio.Globals;
 using JalnoVioConfigurator.Configuration;
@@ -10,21 +9,11 @@ namespace JalnoVio.Tests
     /// The configurator's side of the client's settings file, pointed at a temporary folder that
     /// does not exist until the configurator creates it.
     /// </summary>
-    public class ConfigurationTests : IDisposable
+    public class ConfigurationTests : TemporarySettings
     {
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-        private readonly string _oldSettings = AFWideSettings.AppSettingsXmlLocation;
-
-        public ConfigurationTests()
+        public ConfigurationTests() : base(null)
         {
-            AFWideSettings.AppSettingsXmlLocation = Path.Combine(_dir, "JalnoVio", "ApplicationSettings.xml");
-        }
-
-        public void Dispose()
-        {
-            AFWideSettings.AppSettingsXmlLocation = _oldSettings;
-            if (Directory.Exists(_dir))
-                Directory.Delete(_dir, true);
+            AFWideSettings.AppSettingsXmlLocation = Path.Combine(Dir, "JalnoVio", "ApplicationSettings.xml");
         }
 
         [Fact]

@@ -1,32 +1,34 @@
-using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using JalnoVio.Globals;
 using JalnoVio.Licensing;
 using LicenceServer;
 using Xunit;
 
 namespace JalnoVio.Tests
 {
-    public class LicenceTests
+    public class LicenceTests : TemporarySettings
     {
-        [Fact]
-        public void KeyRefusedByLicenceServerLeavesClientUnlicensed()
+        private static readonly int Port = FreePort();
+
+        // No SqlConnectionString: there is no SQL Server here, so the stored key reads as unset
+        // and IsLicensed has nothing to send; the key is sent through License instead.
+        public LicenceTests() : base("<LicenceServer>http://127.0.0.1:" + Port + "/</LicenceServer>")
+        {
+        }
+
+        private static int FreePort()
         {
             var free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
             int port = ((IPEndPoint)free.LocalEndpoint).Port;
             free.Stop();
+            return port;
+        }
 
-            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            Directory.CreateDirectory(dir);
-            string oldSettings = AFWideSettings.AppSettingsXmlLocation;
-            AFWideSettings.AppSettingsXmlLocation = Path.Combine(dir, "ApplicationSettings.xml");
-            // No SqlConnectionString: there is no SQL Server here, so the stored key reads as
-            // unset and IsLicensed has nothing to send; the key is sent through License instead.
-            File.WriteAllText(AFWideSettings.AppSettingsXmlLocation,
-                "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<ApplicationSettings>\n  <LicenceServer>http://127.0.0.1:" + port + "/</LicenceServer>\n</ApplicationSettings>");
-            var server = new LicenceListener("http://127.0.0.1:" + port + "/");
+        [Fact]
+        public void KeyRefusedByLicenceServerLeavesClientUnlicensed()
+        {
+            var server = new LicenceListener("http://127.0.0.1:" + Port + "/");
             server.Start();
             try
             {
@@ -39,8 +41,6 @@ namespace JalnoVio.Tests
             finally
             {
                 server.Stop();
-                AFWideSettings.AppSettingsXmlLocation = oldSettings;
-                Directory.Delete(dir, true);
             }
         }
     }

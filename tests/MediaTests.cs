@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using JalnoVio.AssetProcessing;
-using JalnoVio.Globals;
 using Xunit;
 
 namespace JalnoVio.Tests
@@ -13,32 +12,25 @@ namespace JalnoVio.Tests
     /// and account come from JALNOVIO_WEBDAV_URL, JALNOVIO_WEBDAV_USER and JALNOVIO_WEBDAV_PASS,
     /// whose defaults match the script. Each test works in its own new folder on the share.
     /// </summary>
-    public class MediaTests : IDisposable
+    public class MediaTests : TemporarySettings
     {
         private static readonly string ShareUri = Environment.GetEnvironmentVariable("JALNOVIO_WEBDAV_URL") ?? "http://127.0.0.1:8096/media/";
         private static readonly NetworkCredential Account = new NetworkCredential(
             Environment.GetEnvironmentVariable("JALNOVIO_WEBDAV_USER") ?? "jalnovio",
             Environment.GetEnvironmentVariable("JALNOVIO_WEBDAV_PASS") ?? "jalnovio-test");
 
-        private readonly string _tempDir = Path.Combine(Path.GetTempPath(), "JalnoVioMediaTests" + Guid.NewGuid().ToString("N"));
         private readonly string _storeUri;
-        private readonly string _savedSettingsLocation = AFWideSettings.AppSettingsXmlLocation;
 
-        public MediaTests()
+        public MediaTests() : base("")
         {
-            Directory.CreateDirectory(_tempDir);
-            AFWideSettings.AppSettingsXmlLocation = Path.Combine(_tempDir, "ApplicationSettings.xml");
-            File.WriteAllText(AFWideSettings.AppSettingsXmlLocation, "<?xml version=\"1.0\" encoding=\"utf-8\"?><ApplicationSettings></ApplicationSettings>");
-
             _storeUri = ShareUri.TrimEnd('/') + "/test" + Guid.NewGuid().ToString("N") + "/";
             Share("MKCOL", _storeUri);
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             Share("DELETE", _storeUri);
-            AFWideSettings.AppSettingsXmlLocation = _savedSettingsLocation;
-            Directory.Delete(_tempDir, true);
+            base.Dispose();
         }
 
         private static void Share(string method, string uri)
@@ -64,7 +56,7 @@ namespace JalnoVio.Tests
         [Fact]
         public void MediaRoundTripsThroughTheStore()
         {
-            var local = Path.Combine(_tempDir, "photo 1.jpg");
+            var local = Path.Combine(Dir, "photo 1.jpg");
             File.WriteAllBytes(local, new byte[] {1, 2, 3, 4});
 
             using (var other = new MemoryStream(new byte[] {9}))
@@ -81,7 +73,7 @@ namespace JalnoVio.Tests
             Assert.Equal("8~photo 1.jpg", collected[0].FileName);
             Assert.Equal("8", collected[0].MediaId);
 
-            var downloaded = Path.Combine(_tempDir, "downloaded.jpg");
+            var downloaded = Path.Combine(Dir, "downloaded.jpg");
             Media.GetMedia(_storeUri, Account, collected[0].FileName, downloaded);
             Assert.Equal(File.ReadAllBytes(local), File.ReadAllBytes(downloaded));
 

@@ -1,7 +1,4 @@
-using System;
-using System.IO;
 using JalnoVio.Authentication;
-using JalnoVio.Globals;
 using Xunit;
 
 namespace JalnoVio.Tests
@@ -10,23 +7,10 @@ namespace JalnoVio.Tests
     /// Sign-in and permission group rules that are decided before any database is reached. Each
     /// test gets a temporary settings file with no connection string, so nothing reaches a server.
     /// </summary>
-    public class UserTests : IDisposable
+    public class UserTests : TemporarySettings
     {
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-        private readonly string _oldSettings = AFWideSettings.AppSettingsXmlLocation;
-
-        public UserTests()
+        public UserTests() : base("")
         {
-            Directory.CreateDirectory(_dir);
-            AFWideSettings.AppSettingsXmlLocation = Path.Combine(_dir, "ApplicationSettings.xml");
-            File.WriteAllText(AFWideSettings.AppSettingsXmlLocation,
-                "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<ApplicationSettings>\n</ApplicationSettings>");
-        }
-
-        public void Dispose()
-        {
-            AFWideSettings.AppSettingsXmlLocation = _oldSettings;
-            Directory.Delete(_dir, true);
         }
 
         [Fact]
