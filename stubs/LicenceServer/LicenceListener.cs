@@ -54,13 +54,13 @@ namespace LicenceServer
                 {
                     reader.ReadToEnd();
                 }
+                Interlocked.Increment(ref _refused); // counted before the answer leaves, so a caller sees it
                 byte[] body = Encoding.UTF8.GetBytes("Licence key refused");
                 context.Response.StatusCode = 403;
                 context.Response.ContentType = "text/plain";
                 context.Response.ContentLength64 = body.Length;
                 context.Response.OutputStream.Write(body, 0, body.Length);
                 context.Response.Close();
-                Interlocked.Increment(ref _refused);
             }
         }
     }
