@@ -162,6 +162,11 @@ namespace JalnoVio.AssetProcessing
                                     TypeName = dbDataReader.IsDBNull(9) ? null : dbDataReader.GetString(9)
                                 };
 
+                                var infrastructureItem = new InfrastructureItem
+                                {
+                                    Gateway = dbDataReader.IsDBNull(23) ? null : dbDataReader.GetString(23)
+                                };
+
                                 // add all to the results
                                 results.Add(new AssetLinked
                                 {
@@ -169,7 +174,8 @@ namespace JalnoVio.AssetProcessing
                                     GroupItems = groupItem,
                                     LocationItems = locationItem,
                                     RouteItems = routeItem,
-                                    AssetTypes = assetType
+                                    AssetTypes = assetType,
+                                    InfrastructureItems = infrastructureItem
                                 });
                             }
                         }

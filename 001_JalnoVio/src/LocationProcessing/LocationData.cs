@@ -393,7 +393,6 @@ namespace JalnoVio.LocationProcessing
                     }
                     // With no matching row, LocationItem is null here and a NullReferenceException
                     // is raised. The catch reports it and an empty location is returned.
-                    if (location.LocationItem.NumberOfInfrastructures >= 1)
                     {
                         var infrastructureIdsList = new List<int>
                         {
@@ -605,17 +604,17 @@ namespace JalnoVio.LocationProcessing
         }
 
         /// <summary>
-        /// Maps stored connectiontype codes 0 to 3 to display names. A new dictionary is built on
-        /// every call.
+        /// Maps stored connectiontype codes 1 to 4, the Tags of the location form's connection
+        /// types, to display names. A new dictionary is built on every call.
         /// </summary>
         public Dictionary<int, string> GetConnectionTypes()
         {
             return new Dictionary<int, string>
                 {
-                    { 0, "3G" },
-                    { 1, "DSL" },
-                    { 2, "WAN" },
-                    { 3, "LAN" }
+                    { 1, "Broadband" },
+                    { 2, "Leased Line" },
+                    { 3, "Dial-up" },
+                    { 4, "Mobile" }
                 };
         }
         #endregion

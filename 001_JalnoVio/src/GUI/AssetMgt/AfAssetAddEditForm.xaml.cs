@@ -669,17 +669,13 @@ namespace JalnoVio.GUI.AssetMgt
                 {
                     var addEditForm = new AfAssetAddEditForm(_selectedRelationalAssetId, _user, _groupId);
 
-                    addEditForm.Owner = AfMainWindow.MainWindow;
+                    addEditForm.Owner = this;
                     addEditForm.WindowStartupLocation = WindowStartupLocation.CenterOwner;
 
-                    // This form is hidden while the linked asset's form is open as a modal dialog,
-                    // then shown again after it closes.
-                    Hide();
-
+                    // The linked asset's form opens as a modal dialog over this one. This form
+                    // stays shown, since hiding it would end the listing's ShowDialog.
                     addEditForm.ShowDialog();
                 }
-
-                Show();
             }
         }
 

@@ -75,8 +75,8 @@ namespace JalnoVio.GUI.AssetMgt
                 BtnGroup.Visibility = Visibility.Collapsed;
             }
             // Only a positive group id enables the controls; DefinePermissionOverForm runs after
-            // this in the constructor and disables add, delete and actions again without
-            // permission 8.
+            // this in the constructor and the group button, and disables add, delete and actions
+            // again without permission 8.
             if (_selectedGroupId > 0)
             {
                 BtnAssetAdd.IsEnabled = true;
@@ -241,6 +241,7 @@ namespace JalnoVio.GUI.AssetMgt
         private void BtnGroup_Click(object sender, RoutedEventArgs e)
         {
             LoadGroupSelection();
+            DefinePermissionOverForm();
         }
 
         private void BtnAssetAdd_Click(object sender, RoutedEventArgs e)
