@@ -15,7 +15,6 @@ using System.Windows.Media;
 using Telerik.Windows.Controls.GridView;
 
 [assembly: XmlnsDefinition("http://schemas.telerik.com/2008/xaml/presentation", "Telerik.Windows.Controls")]
-[assembly: XmlnsDefinition("http://schemas.telerik.com/2008/xaml/presentation", "Telerik.Windows.Controls.GridView")]
 
 namespace Telerik.Windows
 {
@@ -59,13 +58,11 @@ namespace Telerik.Windows.Controls
 
     public class RadRangeBaseValueChangedEventArgs : RoutedEventArgs
     {
-        public RadRangeBaseValueChangedEventArgs(double? oldValue, double? newValue)
+        public RadRangeBaseValueChangedEventArgs(double? newValue)
         {
-            OldValue = oldValue;
             NewValue = newValue;
         }
 
-        public double? OldValue { get; private set; }
         public double? NewValue { get; private set; }
     }
 
@@ -101,7 +98,7 @@ namespace Telerik.Windows.Controls
             var box = (RadNumericUpDown)d;
             var text = e.NewValue == null ? string.Empty : ((double)e.NewValue).ToString(CultureInfo.CurrentCulture);
             if (box.Text != text) box.Text = text;
-            if (box.ValueChanged != null) box.ValueChanged(box, new RadRangeBaseValueChangedEventArgs((double?)e.OldValue, (double?)e.NewValue));
+            if (box.ValueChanged != null) box.ValueChanged(box, new RadRangeBaseValueChangedEventArgs((double?)e.NewValue));
         }
 
         protected override void OnTextChanged(TextChangedEventArgs e)

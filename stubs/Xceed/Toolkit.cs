@@ -22,6 +22,15 @@ namespace Xceed.Wpf.Toolkit
             HorizontalContentAlignment = HorizontalAlignment.Center;
             VerticalContentAlignment = VerticalAlignment.Center;
             Content = "Please wait...";
+            // A ContentControl's own template uses neither Background nor the content alignments,
+            // so this one draws the Background as a cover over the whole control, notice centred.
+            var notice = new FrameworkElementFactory(typeof(ContentPresenter));
+            notice.SetValue(HorizontalAlignmentProperty, new TemplateBindingExtension(HorizontalContentAlignmentProperty));
+            notice.SetValue(VerticalAlignmentProperty, new TemplateBindingExtension(VerticalContentAlignmentProperty));
+            var cover = new FrameworkElementFactory(typeof(Border));
+            cover.SetValue(Border.BackgroundProperty, new TemplateBindingExtension(BackgroundProperty));
+            cover.AppendChild(notice);
+            Template = new ControlTemplate(typeof(BusyIndicator)) { VisualTree = cover };
         }
 
         public bool IsBusy
@@ -36,16 +45,6 @@ namespace Xceed.Wpf.Toolkit
         public static MessageBoxResult Show(string messageText)
         {
             return System.Windows.MessageBox.Show(messageText);
-        }
-
-        public static MessageBoxResult Show(string messageText, string caption)
-        {
-            return System.Windows.MessageBox.Show(messageText, caption);
-        }
-
-        public static MessageBoxResult Show(string messageText, string caption, MessageBoxButton button)
-        {
-            return System.Windows.MessageBox.Show(messageText, caption, button);
         }
 
         public static MessageBoxResult Show(string messageText, string caption, MessageBoxButton button, MessageBoxImage icon)
