@@ -357,8 +357,9 @@ namespace JalnoVio.AssetProcessing
         {
             var request = (HttpWebRequest) WebRequest.Create(storeUri.TrimEnd('/') + "/" + Uri.EscapeDataString(storedName));
             request.Method = method;
+            // Credentials go out when the store asks for them. With PreAuthenticate, Mono (which
+            // runs the tests) now and then fails a DELETE with "Error writing headers".
             request.Credentials = credential;
-            request.PreAuthenticate = true;
 
             return request;
         }
