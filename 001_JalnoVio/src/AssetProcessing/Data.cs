@@ -1564,7 +1564,7 @@ namespace JalnoVio.AssetProcessing
                     using (
                         SqlCommand comm =
                             new SqlCommand(
-                                "select locationame, locationtel, locationcontactname, locationcategory, locationpostcode, locationroute from Locations where locationid = @id",
+                                "select locationame, locationtel, locationcontactname, locationcategory, locationpostcode, locationroute, locationaddress from Locations where locationid = @id",
                                 conn))
                     {
                         comm.Parameters.AddWithValue("id", locationId);
@@ -1591,6 +1591,9 @@ namespace JalnoVio.AssetProcessing
                             location.LocationRoute = reader.IsDBNull(5)
                                 ? -1
                                 : reader.GetInt32(5);
+                            location.LocationAddress = reader.IsDBNull(6)
+                                ? null
+                                : reader.GetString(6);
                         }
                     }
                     conn.Close();
