@@ -54,6 +54,8 @@ namespace JalnoVioConfigurator.Configuration
                 var server = new Server(connection);
                 var backup = new Backup {Action = BackupActionType.Database, Database = databaseSettings.DatabaseName};
                 backup.Complete += Backup_Complete;
+                // The connection is closed once the backup has finished, not while it runs.
+                backup.Complete += (completeSender, completeArgs) => connection.Disconnect();
                 // The name is "af-" plus the cleaned timestamp plus "-JalnoVioBackup.bak".
                 // QueryBackupFilesOnServer splits on '-' and reads the timestamp as field 1, so
                 // the cleaned timestamp must contain no '-'.
@@ -63,13 +65,12 @@ namespace JalnoVioConfigurator.Configuration
                 backup.Devices.Add(device);
                 // The backup runs asynchronously, and Backup_Complete reports the end of it.
                 backup.SqlBackupAsync(server);
-                connection.Disconnect();
 
             }
             catch (Exception ex)
             {
                 if (backupDatabaseServerError != null) Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action) (
-                    () => { backupDatabaseServerError.Invoke(ex.Message + "\n\n" + ex.InnerException.Message, EventArgs.Empty); }));
+                    () => { backupDatabaseServerError.Invoke(ex.Message + (ex.InnerException != null ? "\n\n" + ex.InnerException.Message : string.Empty), EventArgs.Empty); }));
 
             }
         }
@@ -107,6 +108,16 @@ namespace JalnoVioConfigurator.Configuration
                     : new ServerConnection(databaseSettings.ServerInstance);
 
 
+                // The backup file is checked before anything is changed, so an unreadable or corrupt
+                // file stops the restore while the database is still in place.
+                var verify = new Restore();
+                verify.Devices.AddDevice(databaseFile, DeviceType.File);
+                if (!verify.SqlVerify(new Server(connection), out var verifyError))
+                {
+                    restoreDatabaseServerError(verifyError, EventArgs.Empty);
+                    return;
+                }
+
                 using (var cn = new SqlConnection(new DatabaseConfiguration().MakeConnectionString(databaseSettings)))
                 {
                     cn.Open();
@@ -131,8 +142,8 @@ namespace JalnoVioConfigurator.Configuration
                         sqlCmd.ExecuteNonQuery();
                     }
 
-                    // The database is dropped before the restore begins. If the restore then
-                    // fails, the database stays gone.
+                    // The database is dropped before the restore begins. If the restore of the
+                    // verified file then fails, the database stays gone.
                     using (var sqlCmd = new SqlCommand("DROP DATABASE " + QuoteName(databaseSettings.DatabaseName), cn))
                     {
                         sqlCmd.ExecuteNonQuery();
