@@ -623,8 +623,10 @@ namespace JalnoVio.AssetProcessing
             catch (Exception e)
             {
                 // Any failure during the copy or either save is shown to the user and is not
-                // rethrown to the caller.
+                // rethrown to the caller; both records are unlocked.
                 MessageBox.Show("Swap Failed : " + e.Message);
+                DatabaseLocks.UnlockRecord(lock1);
+                DatabaseLocks.UnlockRecord(lock2);
             }
         }
 
@@ -655,7 +657,7 @@ namespace JalnoVio.AssetProcessing
                                 AssetId = reader.IsDBNull(0) ? -1 : reader.GetInt32(0),
                                 AssetCommonName = reader.IsDBNull(1) 
                                 ? null
-                                : reader.GetString(1) + " " + reader.GetString(3),
+                                : reader.GetString(1) + " " + (reader.IsDBNull(3) ? null : reader.GetString(3)),
                                 AssetCode = reader.IsDBNull(2) ? null : reader.GetString(2)
 
                             });
@@ -697,7 +699,7 @@ namespace JalnoVio.AssetProcessing
                                 AssetId = reader.IsDBNull(0) ? -1 : reader.GetInt32(0),
                                 AssetCommonName = reader.IsDBNull(1)
                                     ? null
-                                    : reader.GetString(1) + " " + reader.GetString(3),
+                                    : reader.GetString(1) + " " + (reader.IsDBNull(3) ? null : reader.GetString(3)),
                                 AssetCode = reader.IsDBNull(2) ? null : reader.GetString(2)
                             });
                         }
@@ -734,7 +736,7 @@ namespace JalnoVio.AssetProcessing
                                 AssetId = reader.IsDBNull(0) ? -1 : reader.GetInt32(0),
                                 AssetCommonName = reader.IsDBNull(1)
                                     ? null
-                                    : reader.GetString(1) + " " + reader.GetString(3),
+                                    : reader.GetString(1) + " " + (reader.IsDBNull(3) ? null : reader.GetString(3)),
                                 AssetCode = reader.IsDBNull(2) ? null : reader.GetString(2)
                             });
                         }
@@ -828,9 +830,9 @@ namespace JalnoVio.AssetProcessing
                         {
                             comm.Parameters.AddWithValue("assetinternallocation", assetData.AssetInternalLocation);
                         }
-                        // An infrastructure id of 0 is stored as NULL. The -1 that the loaders use
-                        // for NULL is written as -1.
-                        if (assetData.AssetInfrastructureId == 0)
+                        // An infrastructure id of 0, or the -1 that the loaders use for NULL, is
+                        // stored as NULL.
+                        if (assetData.AssetInfrastructureId <= 0)
                         {
                             comm.Parameters.AddWithValue("assetinfrastructureid", System.DBNull.Value);
                         }
@@ -1228,6 +1230,8 @@ namespace JalnoVio.AssetProcessing
 
         void cancelTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
+            // A timer replaced by a newer load no longer cancels anything.
+            if (sender != cancelTimer) return;
             try
             {
                 // CancelAsync only sets CancellationPending. The work stops at the next point
@@ -1279,6 +1283,8 @@ namespace JalnoVio.AssetProcessing
         /// </summary>
         private void populateGridAssetsWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // A load replaced by a newer one leaves the grid and the newer timer alone.
+            if (sender != populateGridAssetsWorker) return;
             // Stopping the timer here stops the timeout message from appearing after a load that
             // finished in time.
             cancelTimer.Stop();

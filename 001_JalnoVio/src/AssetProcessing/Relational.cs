@@ -151,6 +151,9 @@ namespace JalnoVio.AssetProcessing
                 }
                 dbConnection.Close();
             }
+            // The saved list becomes this object's own, so a later add or delete starts from it.
+            _collectSourceAssetUpdate.AssetItems.AssetsLinked = updatedLinkedassets.ToString();
+            _currentAssignedAssets.Add(selectedAssetId);
 
             UserActions.RecordUserHistoryAction(new UserActions
             {
@@ -173,8 +176,8 @@ namespace JalnoVio.AssetProcessing
 
         /// <summary>
         /// Removes the first entry matching removeAssetId from the stored list and writes the rest
-        /// back. It reads the list as loaded in the constructor, so links added since then are not
-        /// seen.
+        /// back. It reads the list as loaded in the constructor and changed since through this
+        /// object.
         /// </summary>
         internal void DeleteRelationalAsset(int removeAssetId)
         {
@@ -182,14 +185,13 @@ namespace JalnoVio.AssetProcessing
             if (string.IsNullOrWhiteSpace(removeAssetId.ToString(CultureInfo.InvariantCulture))) return;
             if (removeAssetId <= 0) return;
 
-            // Throws a NullReferenceException if the asset had no links when this object was
-            // built.
+            // Throws a NullReferenceException if the asset has no links.
             var allLinkedAssets = _collectSourceAssetUpdate.AssetItems.AssetsLinked.Split(',').ToList();
 
             try
             {
                 // If the id is not in the list, FindIndex returns -1 and RemoveAt throws. The
-                // message is shown and the save below still runs with the list unchanged.
+                // message is shown and nothing is saved.
                 allLinkedAssets.RemoveAt(
                     allLinkedAssets.FindIndex(x => x.Equals(removeAssetId.ToString(CultureInfo.InvariantCulture))));
             }
@@ -197,6 +199,7 @@ namespace JalnoVio.AssetProcessing
             {
                 MessageBox.Show(excp.Message, "JalnoVio Error", MessageBoxButton.OK, MessageBoxImage.Error,
                     MessageBoxResult.OK);
+                return;
             }
             
             var relationalAssetsToSave = new StringBuilder();
@@ -242,10 +245,13 @@ namespace JalnoVio.AssetProcessing
             {
                 MessageBox.Show(excp.Message, "JalnoVio Error", MessageBoxButton.OK, MessageBoxImage.Error,
                 MessageBoxResult.OK);
+                return;
             }
+            // The saved list becomes this object's own, so a later add or delete starts from it.
+            _collectSourceAssetUpdate.AssetItems.AssetsLinked = relationalAssetsToSave.ToString();
+            _currentAssignedAssets.Remove(removeAssetId);
 
-            // The audit entries are written even when the update above failed and only showed its
-            // error.
+            // The audit entries are written only once the update above has succeeded.
             UserActions.RecordUserHistoryAction(new UserActions
             {
                 AfUser = _user.Id,

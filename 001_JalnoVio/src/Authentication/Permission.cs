@@ -173,7 +173,7 @@ namespace JalnoVio.Authentication
                 {
                     query = "Insert into PermissionGroups (" +
                         "groupname, permissionlinklist, description) " +
-                        "values (@groupname,@permissionlinklist,@description)";
+                        "values (@groupname,@permissionlinklist,@description); SELECT SCOPE_IDENTITY()";
 
                     actionType = "Insert";
                 }
@@ -188,11 +188,12 @@ namespace JalnoVio.Authentication
 
                         sqlCommand.Parameters.AddWithValue("id", permission.Id);
 
-                        sqlCommand.ExecuteNonQuery();
+                        // On insert the new group's id comes back, and the audit record takes it.
+                        object newId = sqlCommand.ExecuteScalar();
 
                         UserActions.RecordDatabaseContact(new UserActions()
                         {
-                            AfRecordId = permission.Id,
+                            AfRecordId = permission.Id != -1 ? permission.Id : Convert.ToInt32(newId),
                             AfTable = "PermissionGroups",
                             AfUser = loggedinUser,
                             ChangeType = actionType,
@@ -300,7 +301,8 @@ namespace JalnoVio.Authentication
         {
             List<Permission> psetall = CollectAll();
             int idx = psetall.FindIndex(x => x.Id.Equals(permissiongroup));
-            List<PermissionTable> ptableSet = PopulatePermissionAttrib(psetall[idx].PermissionLinkList);  
+            // A group that is not in the table grants nothing.
+            List<PermissionTable> ptableSet = idx == -1 ? new List<PermissionTable>() : PopulatePermissionAttrib(psetall[idx].PermissionLinkList);  
 
             return ptableSet;
         }

@@ -236,7 +236,7 @@ namespace JalnoVio.Authentication
             {
                 query = "Insert into Users (" +
                     "username, password, fullname, permissiongroup, enabled, email, locktogroup) " +
-                    "values (@username,@password,@fullname,@permissiongroup,@enabled,@email,@locktogroup)";
+                    "values (@username,@password,@fullname,@permissiongroup,@enabled,@email,@locktogroup); SELECT SCOPE_IDENTITY()";
 
                 actionType = "Insert";
             }
@@ -274,13 +274,14 @@ namespace JalnoVio.Authentication
                         sqlCommand.Parameters.Add(new SqlParameter("id", userDetails.Id));
                         sqlCommand.Parameters.AddWithValue("locktogroup", userDetails.GroupLock);
 
-                        sqlCommand.ExecuteScalar();
+                        // On insert the new user's id comes back, and the audit record takes it.
+                        object newId = sqlCommand.ExecuteScalar();
 
                         UserActions.RecordDatabaseContact(new UserActions()
                         {
                             AfTable = "Users",
                             AfUser = loggedInUserId,
-                            AfRecordId = userDetails.Id,
+                            AfRecordId = userDetails.Id != -1 ? userDetails.Id : Convert.ToInt32(newId),
                             ChangeType = actionType,
                             NewData = userDetails.Username + " " +
                             userDetails.FullName + " " +

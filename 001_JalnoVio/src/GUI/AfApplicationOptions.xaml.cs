@@ -92,9 +92,9 @@ namespace JalnoVio.GUI
             catch (Exception exc)
             {
                 MessageBox.Show(exc.Message);
+                return;
             }
 
-            // "Saved" is shown even after an exception was reported above.
             MessageBox.Show("Saved");
         }
 
@@ -110,7 +110,9 @@ namespace JalnoVio.GUI
 
             foreach (var label in routes.Select(r => new Label
                                                          {
-                                                             Name = AFWideSettings.ExceptBlanks(r.RouteName),
+                                                             // A Name takes only letters, digits and '_' and must not start
+                                                             // with a digit, so other characters are dropped and '_' leads.
+                                                             Name = "_" + Regex.Replace(AFWideSettings.ExceptBlanks(r.RouteName), @"[^\p{L}\p{Nd}_]", ""),
                                                              Tag = r.RouteId,
                                                              Content = r.RouteName,
                                                              FontSize = 11
@@ -125,13 +127,14 @@ namespace JalnoVio.GUI
             try
             {
                 // When the selection is cleared, for example while the list is rebuilt,
-                // SelectedItem is null and the cast throws; the catch keeps the last selected id.
+                // SelectedItem is null and the cast throws; the catch then clears the id.
                 var selCategory = (Label)ListBoxSubGroups.SelectedItem;
                 _selectedSubGroup = (int)selCategory.Tag;
 
             }
             catch (Exception)
             {
+                _selectedSubGroup = -1;
             }
         }
 
@@ -155,8 +158,7 @@ namespace JalnoVio.GUI
 
         private void BtnDelRoute_Click(object sender, RoutedEventArgs e)
         {
-            // Zero or negative means nothing is selected; the stored id is not reset after a
-            // delete.
+            // Zero or negative means nothing is selected, as after the list is rebuilt.
             if (_selectedSubGroup <= 0) return;
             new ApplicationOptions().DeleteRoute(new RouteItem { RouteId = _selectedSubGroup });
             UserActions.RecordUserHistoryAction(new UserActions { AfUser = _user.Id, RecordedAction = "Deleted Route " + _selectedSubGroup });
@@ -171,7 +173,7 @@ namespace JalnoVio.GUI
 
             foreach (var label in _assetTypes.Select(t => new Label
                                                               {
-                                                                  Name = AFWideSettings.ExceptBlanks(t.TypeName),
+                                                                  Name = "_" + Regex.Replace(AFWideSettings.ExceptBlanks(t.TypeName), @"[^\p{L}\p{Nd}_]", ""),
                                                                   Tag = t.TypeId,
                                                                   Content = t.TypeName,
                                                                   FontSize = 11
@@ -284,14 +286,14 @@ namespace JalnoVio.GUI
         {
             try
             {
-                // The same null selection case as for sub groups; the checkboxes are still
-                // refreshed with the previous id.
+                // The same null selection case as for sub groups; the id is cleared, so no type
+                // that is not selected is changed.
                 var selCategory = (Label)ListBoxAssetTypes.SelectedItem;
                 _selectedType = (int)selCategory.Tag;
             }
             catch (Exception)
             {
-                //ignored
+                _selectedType = -1;
             }
 
             PopulateValidationCheckboxes();

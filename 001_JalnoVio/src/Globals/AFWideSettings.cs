@@ -257,13 +257,17 @@ namespace JalnoVio.Globals
         {
             #region InfraRecordCreator
 
+            // The field names a column, which SQL cannot take as a parameter, so only the four
+            // infrastructure columns of Locations are let into the statements.
+            if (Array.IndexOf(new[] { "locationinfrastructureid", "locationinfrastructureid2", "locationinfrastructureid3", "locationinfrastructureid4" }, field) == -1)
+                throw new ArgumentException("Not an infrastructure column of Locations: " + field);
+
             var mycir = new List<int>();
             using (var sqlcon = new SqlConnection(SqlConnectionString))
             {   
                 sqlcon.Open();
-                using (var cmd = new SqlCommand("select locationid from Locations where @infrastructurefield = 0", sqlcon))
+                using (var cmd = new SqlCommand("select locationid from Locations where " + field + " = 0", sqlcon))
                 {
-                    cmd.Parameters.AddWithValue("infrastructurefield", field);
                     SqlDataReader dbr = cmd.ExecuteReader();
                     while (dbr.Read())
                     {
@@ -281,9 +285,8 @@ namespace JalnoVio.Globals
                         cmd.Dispose();
                     }
 
-                    using (var cmd = new SqlCommand("UPDATE Locations SET @infrastructurefield = @returnid WHERE locationid = @locid", sqlcon))
+                    using (var cmd = new SqlCommand("UPDATE Locations SET " + field + " = @returnid WHERE locationid = @locid", sqlcon))
                     {
-                        cmd.Parameters.AddWithValue("infrastructurefield", field);
                         cmd.Parameters.AddWithValue("returnid", returnval);
                         cmd.Parameters.AddWithValue("locid", i);
                         cmd.ExecuteNonQuery();

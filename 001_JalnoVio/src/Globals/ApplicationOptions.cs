@@ -150,8 +150,9 @@ namespace JalnoVio.Globals
                     connection.Close();
                 }
             }
-            catch (Exception)
+            catch (Exception excp)
             {
+                AFWideSettings.GeneralErrorMessage(excp.Message);
             }
         }
 

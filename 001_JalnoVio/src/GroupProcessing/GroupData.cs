@@ -154,10 +154,10 @@ namespace JalnoVio.GroupProcessing
                             cmd.ExecuteNonQuery();
                         }
                     }
+                    else return;
                     conn.Close();
                 }
-                // These audit entries are written even when the user answers No and nothing is
-                // deleted.
+                // These audit entries are written only when the user answers Yes.
                 UserActions.RecordUserHistoryAction(new UserActions
                 {
                     AfUser = user.Id,

@@ -266,12 +266,12 @@ namespace JalnoVio.LocationProcessing
                             sqlCommand.ExecuteNonQuery();
                         }
                     }
+                    else return;
 
                     sqlConnection.Close();
                 }
 
-                // The history and audit entries are written even when the user answers No,
-                // provided no assets were assigned.
+                // The history and audit entries are written only when the user answers Yes.
                 UserActions.RecordUserHistoryAction(new UserActions
                 {
                     AfUser = user.Id,
@@ -530,9 +530,10 @@ namespace JalnoVio.LocationProcessing
             // load.
             cancelTimer.Stop();
 
-            // After cancellation, DoWork may return before setting e.Result, so e.Result is null.
-            // locations.Count below would then throw.
+            // After cancellation, DoWork may return before setting e.Result, so e.Result is null;
+            // the timer has then already cleared the busy indicator and the grid keeps its rows.
             var locations = (List<LocationLinked>)e.Result;
+            if (locations == null) return;
             LocationManage.RadGridLocationTable.ItemsSource = locations;
 
             MainWindow.Busy.IsBusy = false;

@@ -116,8 +116,8 @@ namespace JalnoVio.RecordKeeping
 
                         if (reader.HasRows)
                         {
-                            // A message is shown whatever notifyUser is set to.
-                            MessageBox.Show("Record already locked by user " + reader.GetInt32(0) + "\nThis record cannot be edited until the current user has closed it", "Database Lock", MessageBoxButton.OK, MessageBoxImage.Information);
+                            // The message is shown only when notifyUser is set.
+                            if (notifyUser) MessageBox.Show("Record already locked by user " + reader.GetInt32(0) + "\nThis record cannot be edited until the current user has closed it", "Database Lock", MessageBoxButton.OK, MessageBoxImage.Information);
                             return true;
                         }
                     }

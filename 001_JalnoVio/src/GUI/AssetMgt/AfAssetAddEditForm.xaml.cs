@@ -143,9 +143,12 @@ namespace JalnoVio.GUI.AssetMgt
             BtnDelete.IsEnabled = BtnUpload.IsEnabled;
 
             // No media, or a null list, leaves the list and the download and delete buttons
-            // disabled, so there is nothing to act on.
+            // disabled, so there is nothing to act on. An empty list read from the store also
+            // clears the media id list kept on the asset record, as after deleting the last item.
             if (assetMediaList == null || assetMediaList.Count == 0)
             {
+                if (_assetData != null && assetMediaList != null && !string.IsNullOrEmpty(Globals.AFWideSettings.MediaStoreUri))
+                    _assetData.AssetItems.AssetMedia = null;
                 ListViewMedia.IsEnabled = false;
                 BtnDownload.IsEnabled = false;
                 BtnDelete.IsEnabled = false;
@@ -223,7 +226,7 @@ namespace JalnoVio.GUI.AssetMgt
             RadGridAssetTableRelational.ItemsSource = displayAssets;
 
             // Rebuilds the comma list of linked asset ids, such as "3,17", and writes it back only
-            // when it differs from the current one.
+            // when it differs from the current one. With no asset left to show the list is empty.
             var sb = new StringBuilder();
             foreach (var ai in displayAssets)
             {
@@ -233,7 +236,7 @@ namespace JalnoVio.GUI.AssetMgt
                     sb.Append(",");
                 }
             }
-            sb.Remove(sb.Length - 1, 1);
+            if (sb.Length > 0) sb.Remove(sb.Length - 1, 1);
             var assetLinkedList = sb.ToString();
             if (_assetData != null)
                 if (!assetLinkedList.Equals(_assetData.AssetItems.AssetsLinked))

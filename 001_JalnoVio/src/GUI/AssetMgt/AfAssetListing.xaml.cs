@@ -246,13 +246,19 @@ namespace JalnoVio.GUI.AssetMgt
 
         private void BtnAssetAdd_Click(object sender, RoutedEventArgs e)
         {
-            // -1 tells the add/edit form to create rather than load an asset.
+            // -1 tells the add/edit form to create rather than load an asset. The selected id is
+            // put back afterwards, since a cancelled add leaves the row selected.
+            var selectedAssetId = _selectedAssetId;
             _selectedAssetId = -1;
             AddEditAsset();
+            _selectedAssetId = selectedAssetId;
         }
 
         private void BtnAssetEdit_Click(object sender, RoutedEventArgs e)
         {
+            // With no asset selected there is nothing to edit; -1 would open the form to create.
+            if (_selectedAssetId <= 0)
+                return;
             AddEditAsset();
         }
 
@@ -268,13 +274,13 @@ namespace JalnoVio.GUI.AssetMgt
             try
             {
                 // Selection can be cleared or hold a non-AssetLinked item; the exception is
-                // swallowed and the previous id kept.
+                // swallowed and the id reset, so no asset that is not shown stays selected.
                 var selectedRecord = (AssetLinked) RadGridAssetTable.SelectedItem;
                 _selectedAssetId = selectedRecord.AssetItems.AssetId;
             }
             catch (Exception)
             {    
-                    
+                _selectedAssetId = -1;
             }
 
         }

@@ -81,7 +81,7 @@ namespace JalnoVio.GUI.GroupMgt
         private void RadGridGroupTable_SelectedCellsChanged(object sender, GridViewSelectedCellsChangedEventArgs e)
         {
             // A null or non-GroupItem selection throws here. The exception is swallowed, and the
-            // previous id is kept.
+            // id reset to -1, as when nothing has been selected.
             try
             {
                 var group = (GroupItem)RadGridGroupTable.SelectedItem;
@@ -89,7 +89,7 @@ namespace JalnoVio.GUI.GroupMgt
                 _selectedGroupId = group.GroupId;
             }
             catch (Exception)
-            { }
+            { _selectedGroupId = -1; }
         }
 
         private void RadGridGroupTable_MouseDoubleClick(object sender, MouseButtonEventArgs e)

@@ -124,32 +124,37 @@ namespace JalnoVio.GUI.LocationMgt
         private void DeleteLocation()
         {
             var nLocCollection = new LocationData();
-            // Uses whatever location was last selected, or -1 if none was selected or Add was last
-            // pressed.
+            // Uses the selected location, or -1 if none is selected.
             nLocCollection.DeleteOneLocation(new LocationItem { LocationId = _selectedLocationId }, _user);
             PopulateGrid();
         }
         private void BtnLocationEdit_Click(object sender, RoutedEventArgs e)
         {
+            // With no location selected there is nothing to edit; -1 would open the form to add.
+            if (_selectedLocationId <= 0) return;
             LoadLocationAddEditForm();
         }
         private void RadGridLocationTable_SelectedCellsChanged(object sender, GridViewSelectedCellsChangedEventArgs e)
         {
             try
             {
-                // The cast fails when nothing is selected, and the exception is swallowed so the
-                // previous id is kept.
+                // The cast fails when nothing is selected, and the exception is swallowed and the
+                // id reset, so no location that is not shown stays selected.
                 var nLocationLinked = (LocationLinked)RadGridLocationTable.SelectedItem;
                 _selectedLocationId = nLocationLinked.LocationItem.LocationId;
             }
             catch (Exception) 
             {
+                _selectedLocationId = -1;
             }
         }
         private void BtnLocationAdd_Click_1(object sender, RoutedEventArgs e)
         {
+            // The selected id is put back afterwards, since a cancelled add leaves the row selected.
+            var nSelectedLocationId = _selectedLocationId;
             _selectedLocationId = -1;
             LoadLocationAddEditForm();
+            _selectedLocationId = nSelectedLocationId;
         }
         private void BtnGroup_Click(object sender, RoutedEventArgs e)
         {
