@@ -415,8 +415,8 @@ namespace JalnoVio.AssetProcessing
                             // that link back to the asset being removed
                             try
                             {
-                                int test = Int32.Parse(assetsfound);
-                                if (test.Equals(assetId))
+                                int linkedAssetId = Int32.Parse(assetsfound);
+                                if (linkedAssetId.Equals(assetId))
                                 {
                                     IdsFoundLinked.Add(saved.AssetId);
                                 }
@@ -512,7 +512,7 @@ namespace JalnoVio.AssetProcessing
                 // below is copied onto AssetB. Its stored location, infrastructure, media and
                 // links are handed to AssetA further down, so this load must stay ahead of those
                 // copies.
-                AssetLinked storeAssetA = CollectOneAsset(transferObject.AssetB.AssetItems.AssetId);
+                AssetLinked storedAssetB = CollectOneAsset(transferObject.AssetB.AssetItems.AssetId);
 
                 // Swap name
                 transferObject.AssetB.AssetItems.AssetCommonName = transferObject.AssetA.AssetItems.AssetCommonName;
@@ -594,10 +594,10 @@ namespace JalnoVio.AssetProcessing
                 // AssetA takes AssetB's former location, infrastructure, media and links from the
                 // snapshot taken above, so the two assets trade places instead of both ending up
                 // at AssetA's site.
-                transferObject.AssetA.AssetItems.AssetLocation = storeAssetA.AssetItems.AssetLocation;
-                transferObject.AssetA.AssetItems.AssetInfrastructureId = storeAssetA.AssetItems.AssetInfrastructureId;
-                transferObject.AssetA.AssetItems.AssetMedia = storeAssetA.AssetItems.AssetMedia;
-                transferObject.AssetA.AssetItems.AssetsLinked = storeAssetA.AssetItems.AssetsLinked;
+                transferObject.AssetA.AssetItems.AssetLocation = storedAssetB.AssetItems.AssetLocation;
+                transferObject.AssetA.AssetItems.AssetInfrastructureId = storedAssetB.AssetItems.AssetInfrastructureId;
+                transferObject.AssetA.AssetItems.AssetMedia = storedAssetB.AssetItems.AssetMedia;
+                transferObject.AssetA.AssetItems.AssetsLinked = storedAssetB.AssetItems.AssetsLinked;
 
                 // Both ids are real records here, so both saves run as updates. AssetA is written
                 // first and AssetB second.
@@ -667,13 +667,13 @@ namespace JalnoVio.AssetProcessing
                 }
             }
             // Sorting uses the name plus type text; the asset code does not affect the order.
-            var a = from x in assetItems
+            var sortedAssets = from x in assetItems
                 orderby x.AssetCommonName
                     select x;
 
             // Each value is name, type and code joined with spaces. Asset ids must be unique, or
             // ToDictionary throws; a row with a NULL id maps to key -1.
-            return a.ToDictionary(x => x.AssetId, y => y.AssetCommonName + " " + y.AssetCode);
+            return sortedAssets.ToDictionary(x => x.AssetId, y => y.AssetCommonName + " " + y.AssetCode);
         }
 
         public Dictionary<int, string> CollectAllAssetMininal(int groupId, int locationId)
@@ -707,11 +707,11 @@ namespace JalnoVio.AssetProcessing
 
                 }
             }
-            var a = from x in assetItems
+            var sortedAssets = from x in assetItems
                     orderby x.AssetCommonName
                     select x;
 
-            return a.ToDictionary(x => x.AssetId, y => y.AssetCommonName + " " + y.AssetCode);
+            return sortedAssets.ToDictionary(x => x.AssetId, y => y.AssetCommonName + " " + y.AssetCode);
         }
         public Dictionary<int, string> CollectAllAssetMininal(int groupId, int locationId, List<int> dontshowids)
         {
@@ -755,11 +755,11 @@ namespace JalnoVio.AssetProcessing
                 }
             }
 
-            var a = from x in assetItems
+            var sortedAssets = from x in assetItems
                     orderby x.AssetCommonName
                     select x;
 
-            return a.ToDictionary(x => x.AssetId, y => y.AssetCommonName + " " + y.AssetCode);
+            return sortedAssets.ToDictionary(x => x.AssetId, y => y.AssetCommonName + " " + y.AssetCode);
         }
         #endregion
 
@@ -1080,7 +1080,7 @@ namespace JalnoVio.AssetProcessing
             // Gather the infrastructure ids 
             // related to a location
             List<int> ids = new List<int>();
-            int num = 0;
+            int numberOfInfrastructures = 0;
             // Records for the combobox
             List<InfrastructureItem> infrastructures = new List<InfrastructureItem>();
             try
@@ -1100,17 +1100,17 @@ namespace JalnoVio.AssetProcessing
                             ids.Add(reader.IsDBNull(1) ? -1 : reader.GetInt32(1));
                             ids.Add(reader.IsDBNull(2) ? -1 : reader.GetInt32(2));
                             ids.Add(reader.IsDBNull(3) ? -1 : reader.GetInt32(3));
-                            num = reader.IsDBNull(4) ? -1 : reader.GetInt32(4);
+                            numberOfInfrastructures = reader.IsDBNull(4) ? -1 : reader.GetInt32(4);
                         }
                         // The reader is closed here so the same connection can run the per-slot
                         // queries below.
                         comm.Dispose(); reader.Close();
                     }
-                    // Only the first num of the four slot ids are looked up. For example, num 2
-                    // queries slots one and two. When numberinfrastructures is NULL, num is -1,
-                    // and when no location row matched it stays 0; in both cases the loop does not
-                    // run and an empty dictionary is returned.
-                    for (int i = 0; i < num; i++)
+                    // Only the first numberOfInfrastructures of the four slot ids are looked up.
+                    // For example, 2 queries slots one and two. When numberinfrastructures is
+                    // NULL, it is -1, and when no location row matched it stays 0; in both cases
+                    // the loop does not run and an empty dictionary is returned.
+                    for (int i = 0; i < numberOfInfrastructures; i++)
                     {
 
                         using (SqlCommand comm = new SqlCommand("select hostname, gateway, connectionid, connectiontype from Infrastucture where connectionid = @id", conn))

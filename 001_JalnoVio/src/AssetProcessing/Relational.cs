@@ -47,14 +47,14 @@ namespace JalnoVio.AssetProcessing
 
             var originalLinkedAssets = _collectSourceAssetUpdate.AssetItems.AssetsLinked;
 
-            var originalLinkedAssets2 =
+            var originalLinkedAssetIds =
                 originalLinkedAssets.Split(',');
 
-            foreach (var t in originalLinkedAssets2)
+            foreach (var linkedAssetId in originalLinkedAssetIds)
             {
                 // int.Parse throws on any list entry that is not a plain integer, such as an empty
                 // entry left by a doubled or trailing comma.
-                _currentAssignedAssets.Add(int.Parse(t));
+                _currentAssignedAssets.Add(int.Parse(linkedAssetId));
             }
         }
 

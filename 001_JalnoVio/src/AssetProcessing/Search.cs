@@ -26,24 +26,24 @@ namespace JalnoVio.AssetProcessing
         /// </summary>
         internal void AssetSearch(string searchterms, int searchfield, int groupid, User user)
         {
-            string searchString;
+            string searchColumn;
 
             switch (searchfield)
             {
                 case 0 :
-                    searchString = "assetcommonname";
+                    searchColumn = "assetcommonname";
                     break;
                 case 1 :
-                    searchString = "assetcode";
+                    searchColumn = "assetcode";
                     break;
                 case 2 :
-                    searchString = "locationame";
+                    searchColumn = "locationame";
                     break;
                 case 3 :
-                    searchString = "assetserial";
+                    searchColumn = "assetserial";
                     break;
                 default :
-                    searchString = "assetcommonname";
+                    searchColumn = "assetcommonname";
                     break;
             }
 
@@ -58,15 +58,15 @@ namespace JalnoVio.AssetProcessing
             UserActions.RecordUserHistoryAction(new UserActions
             {
                 AfUser = user.Id,
-                RecordedAction = "Searching assets for group " + groupid + " terms " + searchterms + " field " + searchString
+                RecordedAction = "Searching assets for group " + groupid + " terms " + searchterms + " field " + searchColumn
             });             
 
             // The worker takes one argument, so the terms, the column and the group are packed
             // into a string array in that order.
-            var sargs = new string[3];
-            sargs[0] = searchterms;
-            sargs[1] = searchString;
-            sargs[2] = groupid.ToString(CultureInfo.InvariantCulture);
+            var searchArguments = new string[3];
+            searchArguments[0] = searchterms;
+            searchArguments[1] = searchColumn;
+            searchArguments[2] = groupid.ToString(CultureInfo.InvariantCulture);
 
             var bgSearch = new BackgroundWorker
             {
@@ -75,7 +75,7 @@ namespace JalnoVio.AssetProcessing
             };
             bgSearch.DoWork += bgSearch_DoWork;
             bgSearch.RunWorkerCompleted += bgSearch_RunWorkerCompleted;
-            bgSearch.RunWorkerAsync(sargs);
+            bgSearch.RunWorkerAsync(searchArguments);
         }
 
         private void bgSearch_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
@@ -88,7 +88,7 @@ namespace JalnoVio.AssetProcessing
 
         private void bgSearch_DoWork(object sender, DoWorkEventArgs e)
         {
-            var searchterms = e.Argument as string[];
+            var searchArguments = e.Argument as string[];
             var results = new List<AssetLinked>();
 
             try
@@ -100,19 +100,19 @@ namespace JalnoVio.AssetProcessing
                     // The column name is joined into the SQL text, because a parameter cannot
                     // stand for a column. Only the fixed names chosen in AssetSearch reach this
                     // point.
-                    if (searchterms != null)
+                    if (searchArguments != null)
                         using (
                             var dbCommand =
                                 new SqlCommand(
-                                    "select * from afViewassetlinked where (" + searchterms[1] +
+                                    "select * from afViewassetlinked where (" + searchArguments[1] +
                                     " LIKE @terms) AND (groupid = @groupid)", dbConnection))
                         {
                             // Wrapping the terms in % makes this a contains-match. For example,
                             // "lap" matches "Old laptop".
-                            dbCommand.Parameters.AddWithValue("terms", "%" + searchterms[0] + "%");
+                            dbCommand.Parameters.AddWithValue("terms", "%" + searchArguments[0] + "%");
                             // The group id is passed as the string made in AssetSearch and left
                             // for SQL Server to convert.
-                            dbCommand.Parameters.AddWithValue("groupid", searchterms[2]);
+                            dbCommand.Parameters.AddWithValue("groupid", searchArguments[2]);
 
                             var dbDataReader = dbCommand.ExecuteReader();
 

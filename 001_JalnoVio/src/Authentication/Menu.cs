@@ -32,8 +32,7 @@ namespace JalnoVio.Authentication
         /// <returns></returns>
         public List<Menu> CalculateMenuAccessForUser(User userDetails)
         {
-            List<Menu> allMenuItemsInSystem = new List<Menu>();
-            allMenuItemsInSystem = AllMenuItemsInSystem();
+            List<Menu> allMenuItemsInSystem = AllMenuItemsInSystem();
 
             foreach (PermissionTable pt in userDetails.PermissionTable)
             {

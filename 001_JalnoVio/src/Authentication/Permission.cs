@@ -30,7 +30,6 @@ namespace JalnoVio.Authentication
             get { return _permissionLinkList; }
             set 
             {
-                this.PermissionTables = new List<PermissionTable>();
                 this.PermissionTables = PopulatePermissionAttrib(value);
                 _permissionLinkList = value;
             }

@@ -84,7 +84,6 @@ namespace JalnoVio.Globals
             MessageBox.Show("JalnoVio Error\n\n" + message + "\n\nThe application will now close", "JalnoVio Error", MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.OK);
             const string eventSource = "JalnoVio";
             const string eventLog = "Application";
-            string logEvent = message;
 
             // Creating an event source needs administrative rights. Without them this throws, and
             // the exit below is not reached.
@@ -93,7 +92,7 @@ namespace JalnoVio.Globals
                 EventLog.CreateEventSource(eventSource, eventLog);
             }
 
-            EventLog.WriteEntry(eventSource, logEvent, EventLogEntryType.Error, 0);
+            EventLog.WriteEntry(eventSource, message, EventLogEntryType.Error, 0);
             
             Environment.Exit(0);
         }
@@ -102,14 +101,13 @@ namespace JalnoVio.Globals
         {
             const string eventSource = "JalnoVio";
             const string eventLog = "Application";
-            string logEvent = message;
 
             if (!EventLog.SourceExists(eventSource))
             {
                 EventLog.CreateEventSource(eventSource, eventLog);
             }
 
-            EventLog.WriteEntry(eventSource, logEvent, EventLogEntryType.Error, 0);
+            EventLog.WriteEntry(eventSource, message, EventLogEntryType.Error, 0);
         }
 
         /// <summary>
@@ -262,7 +260,7 @@ namespace JalnoVio.Globals
             if (Array.IndexOf(new[] { "locationinfrastructureid", "locationinfrastructureid2", "locationinfrastructureid3", "locationinfrastructureid4" }, field) == -1)
                 throw new ArgumentException("Not an infrastructure column of Locations: " + field);
 
-            var mycir = new List<int>();
+            var locationIds = new List<int>();
             using (var sqlcon = new SqlConnection(SqlConnectionString))
             {   
                 sqlcon.Open();
@@ -271,24 +269,24 @@ namespace JalnoVio.Globals
                     SqlDataReader dbr = cmd.ExecuteReader();
                     while (dbr.Read())
                     {
-                        mycir.Add(dbr.GetInt32(0));
+                        locationIds.Add(dbr.GetInt32(0));
                     }
                     dbr.Close();
                 }
 
-                foreach (int i in mycir)
+                foreach (int locationId in locationIds)
                 {
-                    int returnval;
+                    int infrastructureId;
                     using (var cmd = new SqlCommand("insert into Infrastucture (connectiontype) VALUES (1); SELECT SCOPE_IDENTITY()", sqlcon))
                     {
-                        returnval = int.Parse(cmd.ExecuteScalar().ToString());
+                        infrastructureId = int.Parse(cmd.ExecuteScalar().ToString());
                         cmd.Dispose();
                     }
 
                     using (var cmd = new SqlCommand("UPDATE Locations SET " + field + " = @returnid WHERE locationid = @locid", sqlcon))
                     {
-                        cmd.Parameters.AddWithValue("returnid", returnval);
-                        cmd.Parameters.AddWithValue("locid", i);
+                        cmd.Parameters.AddWithValue("returnid", infrastructureId);
+                        cmd.Parameters.AddWithValue("locid", locationId);
                         cmd.ExecuteNonQuery();
                         cmd.Dispose();
                     }

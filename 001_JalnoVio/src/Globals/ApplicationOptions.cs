@@ -20,15 +20,13 @@ namespace JalnoVio.Globals
         {
             var localData = new Data();
 
-            var selectedRoute = localData.GetRoutes().ToList();
+            var routes = localData.GetRoutes().ToList();
 
-            var localRoutes = selectedRoute.Select(keyValuePair => new RouteItem
+            return routes.Select(keyValuePair => new RouteItem
             {
                 RouteId = keyValuePair.Key, 
                 RouteName = keyValuePair.Value
             }).ToList();
-
-            return localRoutes;
         }
 
         internal void AddRoute(RouteItem routeItem)
@@ -114,17 +112,17 @@ namespace JalnoVio.Globals
         /// </summary>
         internal void SaveTypeValidationFields(List<Data.AssetValidationRequired> validationFields, int selectedType)
         {
-            var valids = new StringBuilder();
+            var validationString = new StringBuilder();
 
             if (validationFields.Count != 0)
             {
-                foreach (var appendValids in validationFields)
+                foreach (var validationField in validationFields)
                 {
-                    valids.Append((int)appendValids);
-                    valids.Append(",");
+                    validationString.Append((int)validationField);
+                    validationString.Append(",");
                 }
                 // Drops the final comma. For example, values 1 and 3 give "1,3".
-                valids.Remove(valids.Length - 1, 1);
+                validationString.Remove(validationString.Length - 1, 1);
             }
 
             try
@@ -141,8 +139,8 @@ namespace JalnoVio.Globals
                                 connection))
                     {
                         command.Parameters.AddWithValue("validationstring",
-                                                        !string.IsNullOrWhiteSpace(valids.ToString())
-                                                            ? valids.ToString()
+                                                        !string.IsNullOrWhiteSpace(validationString.ToString())
+                                                            ? validationString.ToString()
                                                             : (object) DBNull.Value);
                         command.Parameters.AddWithValue("id", selectedType);
                         command.ExecuteNonQuery();

@@ -30,19 +30,19 @@ namespace JalnoVio.GroupProcessing
                     using (
                         var cmd = new SqlCommand("Select groupid, groupname from Groups", conn))
                         {
-                            var adbr = cmd.ExecuteReader();
+                            var reader = cmd.ExecuteReader();
 
-                            while (adbr.Read())
+                            while (reader.Read())
                             {
                                 // Read() has already confirmed the row, so this never skips one.
-                                if (!adbr.HasRows) continue;
+                                if (!reader.HasRows) continue;
                                 groups.Add(new GroupItem());
                                 var i = groups.Count - 1;
 
                                 // -1 stands for a missing id, the same value SaveOneGroup treats
                                 // as a new group.
-                                groups[i].GroupId = adbr.IsDBNull(0) ? -1 : adbr.GetInt32(0);
-                                groups[i].GroupName = adbr.IsDBNull(1) ? null : adbr.GetString(1);
+                                groups[i].GroupId = reader.IsDBNull(0) ? -1 : reader.GetInt32(0);
+                                groups[i].GroupName = reader.IsDBNull(1) ? null : reader.GetString(1);
                             }
                         }
                     conn.Close();
@@ -75,17 +75,17 @@ namespace JalnoVio.GroupProcessing
                                 conn))
                     {
                         cmd.Parameters.AddWithValue("id", groupId);
-                        var adbr = cmd.ExecuteReader();
+                        var reader = cmd.ExecuteReader();
 
-                        adbr.Read();
+                        reader.Read();
 
-                        if (adbr.HasRows)
+                        if (reader.HasRows)
                         {
-                            group.GroupId = adbr.IsDBNull(0) ? -1 : adbr.GetInt32(0);
-                            group.GroupName = adbr.IsDBNull(1) ? null : adbr.GetString(1);
-                            group.GroupAddress = adbr.IsDBNull(2) ? null : adbr.GetString(2);
-                            group.GroupContact = adbr.IsDBNull(3) ? null : adbr.GetString(3);
-                            group.GroupContactTel = adbr.IsDBNull(4) ? null : adbr.GetString(4);
+                            group.GroupId = reader.IsDBNull(0) ? -1 : reader.GetInt32(0);
+                            group.GroupName = reader.IsDBNull(1) ? null : reader.GetString(1);
+                            group.GroupAddress = reader.IsDBNull(2) ? null : reader.GetString(2);
+                            group.GroupContact = reader.IsDBNull(3) ? null : reader.GetString(3);
+                            group.GroupContactTel = reader.IsDBNull(4) ? null : reader.GetString(4);
                         }
                     }
                     conn.Close();
@@ -122,13 +122,13 @@ namespace JalnoVio.GroupProcessing
                         var cmd = new SqlCommand("select count(*) from Locations where groupid = @id", conn))
                     {
                         cmd.Parameters.AddWithValue("id", groupItem.GroupId);
-                        var adbr = cmd.ExecuteReader();
+                        var reader = cmd.ExecuteReader();
 
-                        adbr.Read();
+                        reader.Read();
                         // COUNT(*) always returns one row, so this read is valid without a HasRows
                         // check.
-                        hasLocations = adbr.GetInt32(0) > 0;
-                        adbr.Close();
+                        hasLocations = reader.GetInt32(0) > 0;
+                        reader.Close();
                     }
 
                     if (hasLocations)
@@ -180,20 +180,20 @@ namespace JalnoVio.GroupProcessing
         internal void SaveOneGroup(GroupItem groupItem, Authentication.User user)
         {
             if (groupItem == null) throw new Exception("Group is null in SaveOneGroup");
-            string sqlCommand;
+            string query;
             string actionType;
 
             // In this case its new
             if (groupItem.GroupId == -1)
             {
-                sqlCommand =
+                query =
                     "Insert into Groups (groupname, groupaddress, groupcontact, groupcontacttel) values (@groupname,@groupaddress,@groupcontact,@groupcontacttel)";
                 actionType = "Insert";
             }
             else
             {
                 //In this case its an update
-                sqlCommand =
+                query =
                     "Update Groups set  groupname = @groupname, groupaddress = @groupaddress, groupcontact = @groupcontact, groupcontacttel = @groupcontacttel where groupid = @groupid";
                 actionType = "Update";
             }
@@ -203,7 +203,7 @@ namespace JalnoVio.GroupProcessing
                 using (var conn = new SqlConnection(AFWideSettings.SqlConnectionString))
                 {
                     conn.Open();
-                    using (var cmd = new SqlCommand(sqlCommand, conn))
+                    using (var cmd = new SqlCommand(query, conn))
                     {
                         // The groupid parameter is added for both statements. The INSERT simply
                         // does not use it.

@@ -294,19 +294,19 @@ namespace JalnoVio.LocationProcessing
         /// <summary>
         ///     Collect info to display data on selected locations to the manage / data entry screen
         /// </summary>
-        /// <param name="selectedLocatinId">ID of Selected locations</param>
+        /// <param name="selectedLocationId">ID of Selected locations</param>
         /// <param name="user">Logged in users</param>
-        internal void CollectOneLocation(int selectedLocatinId, User user)
+        internal void CollectOneLocation(int selectedLocationId, User user)
         {
             // Only zero is rejected. The id is passed to the background worker as a boxed int.
-            if (selectedLocatinId == 0)
+            if (selectedLocationId == 0)
                 throw new Exception("LocationId is blank in CollectOneLocation");
 
             LocationForm.Busy.IsBusy = true;
             UserActions.RecordUserHistoryAction(new UserActions
             {
                 AfUser = user.Id,
-                RecordedAction = "Viewing location " + selectedLocatinId
+                RecordedAction = "Viewing location " + selectedLocationId
             });
             MainWindow.UpdateStatusBar("Collecting Location Information");
 
@@ -320,7 +320,7 @@ namespace JalnoVio.LocationProcessing
 
             backgroundWorkerCollectLocation.DoWork += Bgd_DoWork;
             backgroundWorkerCollectLocation.RunWorkerCompleted += BgdRunWorkerCompleted;
-            backgroundWorkerCollectLocation.RunWorkerAsync(selectedLocatinId);
+            backgroundWorkerCollectLocation.RunWorkerAsync(selectedLocationId);
         }
 
         /// <summary>
@@ -405,7 +405,7 @@ namespace JalnoVio.LocationProcessing
                         // All four slot ids are queried whatever NumberOfInfrastructures says.
                         // Slots without a matching row, for example a -1 slot from a null column,
                         // are skipped. The list can therefore hold fewer than four items.
-                        foreach (int bsa in infrastructureIdsList)
+                        foreach (int infrastructureId in infrastructureIdsList)
                         {
                             using (
                                 var sqlCommand =
@@ -414,7 +414,7 @@ namespace JalnoVio.LocationProcessing
                                         "gateway, wanaddress, dialiernumber, accountnumbertelco,accountnumberlocal,custmfield1,"+
                                         "custmfield2,custmfield3 from AfOneInfrastructure where connectionid = @id", sqlCommandLocationConnection))
                             {
-                                sqlCommand.Parameters.AddWithValue("id", bsa);
+                                sqlCommand.Parameters.AddWithValue("id", infrastructureId);
 
                                 var readerInf = sqlCommand.ExecuteReader();
                                 readerInf.Read();
@@ -545,7 +545,7 @@ namespace JalnoVio.LocationProcessing
         /// </summary>
         private void PopulateLocationGridBgWorker_DoWork(object sender, DoWorkEventArgs e)
         {
-            var setList = new List<LocationLinked>();
+            var locations = new List<LocationLinked>();
 
             // Cancellation is checked before the query and again per row. Both paths return
             // without setting e.Result.
@@ -553,15 +553,15 @@ namespace JalnoVio.LocationProcessing
 
             try
             {
-                using (var sqlCommandAssetConnection = new SqlConnection(AFWideSettings.SqlConnectionString))
+                using (var sqlCommandLocationConnection = new SqlConnection(AFWideSettings.SqlConnectionString))
                 {
-                    sqlCommandAssetConnection.Open();
+                    sqlCommandLocationConnection.Open();
 
                     using (
                         var sqlCommand =
                             new SqlCommand(
                                 "select locationid, locationame, locationcategory, locationpostcode, routename, connectiontype from AfLocationLinkedGridView where (groupid = @id)",
-                                sqlCommandAssetConnection))
+                                sqlCommandLocationConnection))
                     {
                         sqlCommand.Parameters.AddWithValue("id", e.Argument);
 
@@ -589,7 +589,7 @@ namespace JalnoVio.LocationProcessing
                                 };
                                 // connectiontype is selected but not read, so grid rows carry no
                                 // InfrastructureItem list.
-                                setList.Add(new LocationLinked { LocationItem = location, RouteItem = route });
+                                locations.Add(new LocationLinked { LocationItem = location, RouteItem = route });
                             }
 
                         }
@@ -601,7 +601,7 @@ namespace JalnoVio.LocationProcessing
             {
                 AFWideSettings.GeneralErrorMessage(ex.Message);
             }
-            e.Result = setList;
+            e.Result = locations;
         }
 
         /// <summary>

@@ -25,7 +25,7 @@ namespace JalnoVio.RecordKeeping
         /// <summary>
         /// Backing store for Table, which holds the enum as its int value.
         /// </summary>
-        private int myVar;
+        private int _table;
 
         public int Record { get; set; }
 
@@ -35,8 +35,8 @@ namespace JalnoVio.RecordKeeping
 
         public AfTables Table
         {
-            get { return (AfTables)myVar; }
-            set { myVar = (int)value; }
+            get { return (AfTables)_table; }
+            set { _table = (int)value; }
         }
 
         internal static void LockRecord(DatabaseLocks lockData)
