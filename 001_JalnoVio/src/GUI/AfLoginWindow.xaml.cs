@@ -204,13 +204,11 @@ namespace JalnoVio.GUI
         private void loginbgw_DoWork(object sender, DoWorkEventArgs e)
         {
             var loginuser = (User)e.Argument;
-            var userdetails = new User().AuthenticateUser(new User
+            e.Result = new User().AuthenticateUser(new User
             {
                 Username = loginuser.Username, 
                 Password = loginuser.Password
             });
-
-            e.Result = userdetails;
         }
 
         private void BtnCancelClick(object sender, RoutedEventArgs e)

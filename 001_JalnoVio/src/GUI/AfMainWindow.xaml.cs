@@ -59,8 +59,8 @@ namespace JalnoVio.GUI
 
         private void BuildOutlookMenu()
         {
-            var m = new Menu();
-            var menus = m.CalculateMenuAccessForUser(_userDetails);
+            var menuAccess = new Menu();
+            var menus = menuAccess.CalculateMenuAccessForUser(_userDetails);
 
             #region hide all controls
             // Every button starts hidden. Only menus flagged visible and having a button with a
@@ -224,21 +224,21 @@ namespace JalnoVio.GUI
                         break;
 
                     case "ApplicationOptions":
-                        var ao = new AfApplicationOptions(_userDetails)
+                        var applicationOptions = new AfApplicationOptions(_userDetails)
                                      {
                                          Owner = this,
                                          WindowStartupLocation = WindowStartupLocation.CenterOwner
                                      };
-                        ao.ShowDialog();
+                        applicationOptions.ShowDialog();
                         break;
                         
                     case "About":
-                        var ab = new AfAbout()
+                        var about = new AfAbout()
                                     {
                                         Owner = this,
                                         WindowStartupLocation = WindowStartupLocation.CenterOwner
                                     };
-                        ab.ShowDialog();
+                        about.ShowDialog();
                         break;
 
                     case "License":
@@ -275,8 +275,8 @@ namespace JalnoVio.GUI
                                                         AfUser = _userDetails.Id,
                                                         RecordedAction = "Opened AfUserPanel"
                                                     });
-            var automgr = new AfUserPanel(_userDetails);
-            ApplicationFrame.Navigate(automgr);
+            var userPanel = new AfUserPanel(_userDetails);
+            ApplicationFrame.Navigate(userPanel);
         }
 
         /// <summary>
@@ -300,8 +300,8 @@ namespace JalnoVio.GUI
                                                         RecordedAction = "Opened Preferences"
                                                     });
 
-            var p = new APreferences(_userDetails);
-            ApplicationFrame.Navigate(p);
+            var preferences = new APreferences(_userDetails);
+            ApplicationFrame.Navigate(preferences);
         }
 
         private void BtnLocations_Click(object sender, RoutedEventArgs e)
@@ -311,8 +311,8 @@ namespace JalnoVio.GUI
                                                         AfUser = _userDetails.Id,
                                                         RecordedAction = "Opened AfLocationListing"
                                                     });
-            AfLocationListing ac = new AfLocationListing(_userDetails);
-            ApplicationFrame.Navigate(ac);
+            AfLocationListing locationListing = new AfLocationListing(_userDetails);
+            ApplicationFrame.Navigate(locationListing);
         }
 
         private void BtnGroups_Click(object sender, RoutedEventArgs e)
@@ -322,8 +322,8 @@ namespace JalnoVio.GUI
                                                         AfUser = _userDetails.Id,
                                                         RecordedAction = "Opened AfGroupListing"
                                                     });
-            AfGroupListing ac = new AfGroupListing(_userDetails);
-            ApplicationFrame.Navigate(ac);
+            AfGroupListing groupListing = new AfGroupListing(_userDetails);
+            ApplicationFrame.Navigate(groupListing);
         }
 
         #endregion

@@ -57,10 +57,10 @@ namespace JalnoVio.GUI
         private void Window_Loaded_1(object sender, RoutedEventArgs e)
         {
             //Disable the close Window icon
-            IntPtr windowHandel = new WindowInteropHelper(this).Handle;
+            IntPtr windowHandle = new WindowInteropHelper(this).Handle;
             // Clearing WS_SYSMENU removes the title bar close button, so the dialog can only be
             // left by OK or Cancel and Cancelled stays accurate.
-            SetWindowLong(windowHandel, GWL_STYLE, GetWindowLong(windowHandel, GWL_STYLE) & ~WS_SYSMENU);
+            SetWindowLong(windowHandle, GWL_STYLE, GetWindowLong(windowHandle, GWL_STYLE) & ~WS_SYSMENU);
         }
     }
 }

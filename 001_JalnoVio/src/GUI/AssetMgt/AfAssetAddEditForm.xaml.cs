@@ -381,10 +381,7 @@ namespace JalnoVio.GUI.AssetMgt
             // example "CommonName,Make". Enum.Parse throws on a name that is not in the enum.
             var validationItems = validatedBits.Select(x => (Data.AssetValidationRequired)Enum.Parse(typeof(Data.AssetValidationRequired), x)).ToList();
 
-            foreach (
-                var item in
-                    validationItems.Select(
-                        assetValidationRequired => assetValidationRequired))
+            foreach (var item in validationItems)
             {
                 // Checks run in the order the type lists them. Only the first missing field is
                 // reported, and the save stops there.
@@ -546,9 +543,9 @@ namespace JalnoVio.GUI.AssetMgt
 
         private void LblLoadInfrastructureView_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            var afviw = new AfAssetInfrastructureView(_infrastructureId) {Owner = AfMainWindow.MainWindow, WindowStartupLocation = WindowStartupLocation.CenterOwner };
+            var infrastructureView = new AfAssetInfrastructureView(_infrastructureId) {Owner = AfMainWindow.MainWindow, WindowStartupLocation = WindowStartupLocation.CenterOwner };
 
-            afviw.ShowDialog();
+            infrastructureView.ShowDialog();
         }
 
         #region Implementation of IDisposable
@@ -647,13 +644,13 @@ namespace JalnoVio.GUI.AssetMgt
 
         private void BtnDeleteMediaItem_Click(object sender, RoutedEventArgs e)
         {
-            var localCollectorClass = new Media();
+            var media = new Media();
             // The list is reloaded only after the store confirms the delete.
-            localCollectorClass.MediaStoreInteractionComplete += MediaMediaStoreInteractionComplete;
+            media.MediaStoreInteractionComplete += MediaMediaStoreInteractionComplete;
 
             if (ListViewMedia.SelectedItem is Label selectedItem)
             {
-                localCollectorClass.DeleteMediaItem(_assetData.AssetItems, _user, selectedItem.Tag.ToString());
+                media.DeleteMediaItem(_assetData.AssetItems, _user, selectedItem.Tag.ToString());
             }
 
 
@@ -729,10 +726,9 @@ namespace JalnoVio.GUI.AssetMgt
 
         private void BtnCopyData_Click(object sender, RoutedEventArgs e)
         {
-            var customFieldNames = new Dictionary<string, string>();
             // Custom field labels come from settings by key, so each infrastructure line is
             // captioned with the site's own field name.
-            customFieldNames = Globals.AFWideSettings.ReturnCustomFields();
+            var customFieldNames = Globals.AFWideSettings.ReturnCustomFields();
 
             var clipboard = new StringBuilder();
 

@@ -76,21 +76,21 @@ namespace JalnoVio.GUI.AssetMgt
             var data = new AssetProcessing.Data();
             // Any missing-record handling is left to CollectOneInfrastucture; every field below is
             // read from its result directly.
-            var inst = data.CollectOneInfrastucture(_infrastructureId);
-            TxtDialerNumber1.Text = inst.DailerNumber;
-            TxtGateway1.Text = inst.Gateway;
-            TxtHostname1.Text = inst.Hostname;
-            TxtLocalAccNumber1.Text = inst.AccountNumberLocal;
-            TxtMainAccNumber1.Text = inst.AccountNumberTelco;
-            TxtPassword1.Text = inst.Password;
-            TxtRouterHostname1.Text = inst.RouterHostName;
-            TxtWanAddress1.Text = inst.WanAddress;
-            Txtsubnet1.Text = inst.Subnet;
-            TxtConnectionType.Text = inst.ConnectionTypeName;
+            var infrastructure = data.CollectOneInfrastucture(_infrastructureId);
+            TxtDialerNumber1.Text = infrastructure.DailerNumber;
+            TxtGateway1.Text = infrastructure.Gateway;
+            TxtHostname1.Text = infrastructure.Hostname;
+            TxtLocalAccNumber1.Text = infrastructure.AccountNumberLocal;
+            TxtMainAccNumber1.Text = infrastructure.AccountNumberTelco;
+            TxtPassword1.Text = infrastructure.Password;
+            TxtRouterHostname1.Text = infrastructure.RouterHostName;
+            TxtWanAddress1.Text = infrastructure.WanAddress;
+            Txtsubnet1.Text = infrastructure.Subnet;
+            TxtConnectionType.Text = infrastructure.ConnectionTypeName;
             // Collapsed custom rows are still filled; only their visibility changes.
-            TxtCustmRef1.Text = inst.Custmfield1;
-            TxtCustmRef2.Text = inst.Custmfield2;
-            TxtCustmRef3.Text = inst.Custmfield3;
+            TxtCustmRef1.Text = infrastructure.Custmfield1;
+            TxtCustmRef2.Text = infrastructure.Custmfield2;
+            TxtCustmRef3.Text = infrastructure.Custmfield3;
         }
 
         private void BtnClose_Click(object sender, RoutedEventArgs e)

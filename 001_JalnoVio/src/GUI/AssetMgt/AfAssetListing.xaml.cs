@@ -51,17 +51,17 @@ namespace JalnoVio.GUI.AssetMgt
                 // which is zero on first load.
                 if (new Data().GetGroups().Count != 0)
                 {
-                    using (var obj = new AfSelectGroupDial {Owner = AfMainWindow.MainWindow, WindowStartupLocation = WindowStartupLocation.CenterOwner})
+                    using (var groupDialog = new AfSelectGroupDial {Owner = AfMainWindow.MainWindow, WindowStartupLocation = WindowStartupLocation.CenterOwner})
                     {
-                        obj.ShowDialog();
+                        groupDialog.ShowDialog();
                         // Cancelling returns before the button states below are set, so the form
                         // keeps whatever state it had.
-                        if (obj.Cancelled)
+                        if (groupDialog.Cancelled)
                             return;
                         // A zero selection leaves the previous group in place rather than clearing
                         // it.
-                        if (obj.SelectedGroupId != 0)
-                            _selectedGroupId = obj.SelectedGroupId;
+                        if (groupDialog.SelectedGroupId != 0)
+                            _selectedGroupId = groupDialog.SelectedGroupId;
                     }
                 }
                 else
@@ -93,10 +93,10 @@ namespace JalnoVio.GUI.AssetMgt
                 try
                 {
                     _assetData.PopulateGridAssetsByGroup(_selectedGroupId, _userDetails);
-                    var sortdesc = RadGridAssetTable.SortDescriptors;
+                    var sortDescriptors = RadGridAssetTable.SortDescriptors;
                     // Sorts by the second column, so the grid must define at least two columns.
-                    var columdSortDescriptor = new ColumnSortDescriptor {Column = RadGridAssetTable.Columns[1], SortDirection = ListSortDirection.Ascending};
-                    sortdesc.Add(columdSortDescriptor);
+                    var columnSortDescriptor = new ColumnSortDescriptor {Column = RadGridAssetTable.Columns[1], SortDirection = ListSortDirection.Ascending};
+                    sortDescriptors.Add(columnSortDescriptor);
                 }
                 catch (Exception ex)
                 {
@@ -154,14 +154,14 @@ namespace JalnoVio.GUI.AssetMgt
             // The handler is attached only to this new Data instance, so only the refresh at the
             // end of this method reselects the saved row.
             data.GridPopulated += new Data.AssetGridPopulateComplete(_assetData_GridPopulated);
-            using (var addeditassetobj = new AfAssetAddEditForm(_selectedAssetId, _userDetails, _selectedGroupId))
+            using (var addEditForm = new AfAssetAddEditForm(_selectedAssetId, _userDetails, _selectedGroupId))
             {
-                addeditassetobj.Owner = Window.GetWindow(this);
-                addeditassetobj.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-                addeditassetobj.ShowDialog();
+                addEditForm.Owner = Window.GetWindow(this);
+                addEditForm.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                addEditForm.ShowDialog();
                 // Both values are read before disposing the form; no change means no refresh.
-                _refreshgrid = addeditassetobj.AssetChanged;
-                _assetsavedData = addeditassetobj.UpdatedAsset;
+                _refreshgrid = addEditForm.AssetChanged;
+                _assetsavedData = addEditForm.UpdatedAsset;
             }
             if (_refreshgrid == false)
                 return;
