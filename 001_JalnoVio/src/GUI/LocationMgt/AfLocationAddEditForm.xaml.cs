@@ -14,7 +14,7 @@ using Xceed.Wpf.Toolkit;
 namespace JalnoVio.GUI.LocationMgt
 {
     /// <summary>
-    /// Interaction logic for AFLocationAddEditForm.xaml
+    /// Interaction logic for AfLocationAddEditForm.xaml
     /// </summary>
     public partial class AfLocationAddEditForm : IDisposable
     {
