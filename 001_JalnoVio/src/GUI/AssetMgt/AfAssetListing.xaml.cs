@@ -82,7 +82,7 @@ namespace JalnoVio.GUI.AssetMgt
                 BtnAssetAdd.IsEnabled = true;
                 BtnAssetEdit.IsEnabled = true;
                 BtnAssetDelete.IsEnabled = true;
-                BtnSearch1.IsEnabled = true;
+                BtnSearch.IsEnabled = true;
                 BtnReset.IsEnabled = true;
                 BtnActions.IsEnabled = true;
                 TxtCritera.IsEnabled = true;
@@ -108,7 +108,7 @@ namespace JalnoVio.GUI.AssetMgt
                 BtnAssetAdd.IsEnabled = false;
                 BtnAssetEdit.IsEnabled = false;
                 BtnAssetDelete.IsEnabled = false;
-                BtnSearch1.IsEnabled = false;
+                BtnSearch.IsEnabled = false;
                 BtnReset.IsEnabled = false;
                 BtnActions.IsEnabled = false;
                 TxtCritera.IsEnabled = false;
@@ -218,7 +218,7 @@ namespace JalnoVio.GUI.AssetMgt
             TxtCritera.FontWeight = FontWeights.Normal;
             _searchFocusMade = true;
         }
-        private void BtnSearch1_Click(object sender, RoutedEventArgs e)
+        private void BtnSearch_Click(object sender, RoutedEventArgs e)
         {
             PerformSearchofAssets();
         }
