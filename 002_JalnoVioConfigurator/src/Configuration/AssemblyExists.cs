@@ -20,9 +20,8 @@ namespace JalnoVioConfigurator.Configuration
                 QueryAssemblyInfo(assemblyname);
                 return true;
             }
-            catch (FileNotFoundException ex)
+            catch (FileNotFoundException)
             {
-                var message = ex.Message;
                 return false;
             }
 
@@ -56,7 +55,7 @@ namespace JalnoVioConfigurator.Configuration
                         Marshal.ThrowExceptionForHR(hr.ToInt32());
                     }
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                     // Every failing HRESULT from the lookup becomes FileNotFoundException, so
                     // AssemblyExist reports it as missing.
