@@ -261,11 +261,11 @@ namespace JalnoVioConfigurator
         /// <param name="e"></param>
         private void BtnStep3Next_Click(object sender, RoutedEventArgs e)
         {
-            var testConfig = new DatabaseConfiguration();
+            var databaseCreation = new DatabaseConfiguration();
             // The handler is attached before CreateNewDatabase is called so a result raised during
             // that call is not missed.
-            testConfig.DatabaseCompleteResult += Databasecreation_DatabaseCompleteResult;
-            testConfig.CreateNewDatabase(_databaseConfiguration);
+            databaseCreation.DatabaseCompleteResult += Databasecreation_DatabaseCompleteResult;
+            databaseCreation.CreateNewDatabase(_databaseConfiguration);
         }
 
         /// <summary>
