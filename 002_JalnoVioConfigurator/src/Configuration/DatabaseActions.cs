@@ -194,7 +194,7 @@ namespace JalnoVioConfigurator.Configuration
         internal List<RestorationFiles> QueryBackupFilesOnServer()
         {
 
-            string backupDirectories = null;
+            string backupDirectory = null;
             var backupFiles = new List<string>();
 
             var databaseSettings = new DatabaseConfiguration().GetDatabaseConfiguration();
@@ -208,9 +208,9 @@ namespace JalnoVioConfigurator.Configuration
                     : new ServerConnection(databaseSettings.ServerInstance);
 
                 server = new Server(connection);
-                // If this fails, backupDirectories stays null, and the xp_dirtree call below is
+                // If this fails, backupDirectory stays null, and the xp_dirtree call below is
                 // sent a null path.
-                backupDirectories = server.BackupDirectory;
+                backupDirectory = server.BackupDirectory;
 
             }
             catch (Exception ex)
@@ -230,7 +230,7 @@ namespace JalnoVioConfigurator.Configuration
                            cn))
                     {
                         // The folder is passed as a parameter and not pasted into the SQL text.
-                        sqlCmd.Parameters.AddWithValue("serverbackups", backupDirectories);
+                        sqlCmd.Parameters.AddWithValue("serverbackups", backupDirectory);
                         SqlDataReader reader = sqlCmd.ExecuteReader();
 
                         while (reader.Read())
